@@ -180,6 +180,7 @@ public class PlayerController : MonoBehaviourPun
                 mainCamera.transform.eulerAngles  = new Vector3(0f, 180f, 0f);
                 mainCamera.Follow = null;
                 mainCamera.LookAt = null;
+                PhotonNetwork.LoadLevel("Winscreen");
 
             }
             else if (currentHealthOpponent <= 0)
@@ -196,6 +197,7 @@ public class PlayerController : MonoBehaviourPun
                 mainCamera.transform.eulerAngles  = new Vector3(0f, 180f, 0f);
                 mainCamera.Follow = null;
                 mainCamera.LookAt = null;
+                PhotonNetwork.LoadLevel("Winscreen");
 
             }
         }

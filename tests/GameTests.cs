@@ -138,4 +138,17 @@ public class GameTests
         Assert.Contains("Guard=False", second);
         Assert.DoesNotContain("(-7, 0, 3)", second);
     }
+
+    [Fact]
+    public void TheWinnerAndLoserStandOnTheWinScreen()
+    {
+        Run(Create + Join + Close + string.Concat(Enumerable.Repeat("1 key K; wait 6; ", 6)));
+        Assert.EndsWith("Kick=True win=True one-shot kick", Line(Run("1 key K; wait 1; 1 show"), "Local player"));
+        Assert.Contains("lose=True", Line(Run("wait 1; 2 show"), "Local player"));
+        foreach (var (player, prefs) in new[] { ("1", "PrefabIndex=0 LoserName=felipe WinnerName=brandy"), ("2", "PrefabIndex=2 WinnerName=brandy LoserName=felipe") }) {
+            var shown = Run($"wait 1; {player} show");
+            Assert.StartsWith($"scene Winscreen, room arena with players 1 2\nprefs {prefs}\nWinscreen (0, 0, 0)\nWinner (2, 1, 2)\n", shown);
+            Assert.Contains("\nLoser (1, 1, 1)\n", shown);
+        }
+    }
 }
