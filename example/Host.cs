@@ -92,8 +92,8 @@ public class Host
     // One command; what `show` prints is returned.
     public string Run(string line)
     {
-        var word = line.Split(' ', 4);
         if (line == "") return "";
+        var word = line.Split(' ', 4);
         if (word[0] == "wait") {
             for (int i = int.Parse(word[1]); i > 0; i--) foreach (var w in worlds) w.Frame();
             return "";

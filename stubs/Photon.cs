@@ -107,14 +107,15 @@ namespace Photon.Pun
             foreach (var m in Here.room.members) if (m != Here) m.inbox.Add(message);
         }
 
-        internal static PhotonView View(int id) => Here.objects.Select(o => o.GetComponent<PhotonView>()).FirstOrDefault(v => v != null && v.ViewID == id);
+        static IEnumerable<PhotonView> Views() => Here.objects.Select(o => o.GetComponent<PhotonView>()).Where(v => v != null);
+        internal static PhotonView View(int id) => Views().FirstOrDefault(v => v.ViewID == id);
 
         // A frame's network step: this client's views send their transforms and synchronized
         // parameters to their copies, then the messages that were waiting run, up to a LoadLevel.
         internal static void Step()
         {
             var world = Here;
-            foreach (var view in world.objects.Select(o => o.GetComponent<PhotonView>()).Where(v => v != null && v.IsMine).ToList()) {
+            foreach (var view in Views().Where(v => v.IsMine).ToList()) {
                 int id = view.ViewID;
                 var position = view.transform.position;
                 var angles = view.transform.eulerAngles;
