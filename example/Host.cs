@@ -13,7 +13,7 @@ public class Host
     static readonly string[] fighters = { "brandy", "diego", "felipe" };
     static readonly AudioClip[] sounds = Clips("punch", "hpunch", "kick", "guard");
     static readonly AudioClip[] themes = Clips("brandyTheme", "diegoTheme", "felipeTheme");
-    public readonly World[] worlds = { new World { name = "1", level = "Lobby" }, new World { name = "2", level = "Lobby" } };
+    readonly World[] worlds = { new World { name = "1", level = "Lobby" }, new World { name = "2", level = "Lobby" } };
 
     static Host()
     {
