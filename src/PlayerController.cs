@@ -70,6 +70,11 @@ public class PlayerController : MonoBehaviourPun
         photonAnimatorView.SetParameterSynchronized("win", PhotonAnimatorView.ParameterType.Bool, PhotonAnimatorView.SynchronizeType.Continuous);
         photonAnimatorView.SetParameterSynchronized("lose", PhotonAnimatorView.ParameterType.Bool, PhotonAnimatorView.SynchronizeType.Continuous);
 
+        // The other player's copy keeps its name: only the local player's own fighter goes on
+        if(!view.IsMine){
+            return;
+        }
+
         //Initialize the health bars
         healthBarPlayer = mainCamera.transform.Find("Canvas").transform.Find("HealthBarPlayer").GetComponent<Slider>();
         healthBarOpponent = mainCamera.transform.Find("Canvas").transform.Find("HealthBarOpponent").GetComponent<Slider>();

@@ -47,6 +47,8 @@ public class GameTests
     [Fact]
     public void EachWorldSpawnsItsOwnFighterAndACopyOfTheOther()
     {
+        var log = new StringWriter();
+        Console.SetError(log);
         var first = Run(Create + "1 show");
         Assert.StartsWith("Local player (8, 1.97, 3)", Line(first, "Local player"));
         Run("2 type JoinInput arena; 2 click JoinRoom; wait 1; 2 click Millos");
@@ -63,6 +65,7 @@ public class GameTests
         Assert.EndsWith("follows Local player/FollowTarget, looks at diego(Clone)/FollowTarget playing brandyTheme", Line(first, "VirtualCamera"));
         foreach (var shown in new[] { first, second })
             Assert.All(new[] { "HealthBarPlayer", "HealthBarOpponent" }, bar => Assert.EndsWith("value 100", Line(shown, "VirtualCamera/Canvas/" + bar)));
+        Assert.DoesNotContain("PlayerController.Start", log.ToString());
     }
 
     [Fact]
